@@ -16,7 +16,6 @@ using MediaBrowser.Library.Providers;
 using MediaBrowser.Library.Providers.Attributes;
 using Microsoft.Win32;
 using System.Diagnostics;
-using MediaBrowser.Library.Threading;
 
 namespace DVDProfiler_MediaBrowser_Plugin
 {

@@ -4,7 +4,6 @@ using System.IO;
 using MediaBrowser.Library.Logging;
 using MediaBrowser.Library.Persistance;
 using MediaBrowser.Library.Localization;
-using MediaBrowser.Library.Reflection;
 
 namespace DVDProfiler_MediaBrowser_Plugin
 {
@@ -20,6 +19,11 @@ namespace DVDProfiler_MediaBrowser_Plugin
 		public string DVDProfile_MediaBrowser_PluginOptionsDesc = "Options for the DVDProfile_MediaBrowser_Plugin Plug-in.";
 		public string DVDProfile_MediaBrowser_PluginTestOptionDesc = "This option is for the DVDProfile_MediaBrowser_Plugin Plug-in.";
 
+
+		public MyStrings()
+		{
+			Version = VERSION;
+		}
 
 		public static MyStrings FromFile(string file)
 		{

@@ -12,7 +12,6 @@ using MediaBrowser.Library.Persistance;
 using MediaBrowser.Library.Plugins;
 using MediaBrowser.Library.Plugins.Configuration;
 using MediaBrowser.Library.Providers;
-using MediaBrowser.Library.UserInterface;
 using Microsoft.Win32;
 using MediaBrowser.Library.Kernel;
 
@@ -65,6 +64,7 @@ namespace DVDProfiler_MediaBrowser_Plugin
 				// into DiscId.
 				InstallRequiredAssembly();
 				kernel.MetadataProviderFactories.Add(MetadataProviderFactory.Get<global::DVDProfiler_MediaBrowser_Plugin.MyPlugin>());
+				kernel.StringData.AddStringData(MyStrings.FromFile(Path.Combine(MediaBrowser.Library.Configuration.ApplicationPaths.AppPluginPath, "DVDProfilerStrings.xml")));
 
 				Logger.ReportInfo("DVDProfiler MediaBrowser Plugin (version " + Version + ") Plug-in Loaded.");
       }

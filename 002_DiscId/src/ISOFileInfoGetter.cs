@@ -33,9 +33,8 @@ namespace DiscId {
 		public string[] DirectoryGetFiles(string path) {
 			string[] files = this.cd.GetFiles(path);
 			for(int i=0; i<files.Length; i++) {
-				// On Windows PathSeparator is ';', so this drops an ISO 9660 version suffix like
-				// ';1'.
-				files[i] = files[i].Split(Path.PathSeparator)[0];
+				// Drops an ISO 9660 version suffix like ';1'.
+				files[i] = files[i].Split(';')[0];
 			}
 			return files;
 		}
@@ -45,7 +44,7 @@ namespace DiscId {
 			dvdid_fileinfo file = new dvdid_fileinfo();
 			file.CreationTime = finfo.CreationTimeUtc;
 			file.Size = (uint)finfo.Length;
-			file.Name = finfo.Name.Split(Path.PathSeparator)[0].ToUpper();
+			file.Name = finfo.Name.Split(';')[0].ToUpper();
 			return file;
 		}
 
