@@ -25,12 +25,14 @@ namespace DVDProfiler_MediaBrowser_Plugin
             {
                 // leaveOpen is true, so the resource stream is closed by the using block rather
                 // than by the gzip wrapper.
-                GZipStream gzStream = new GZipStream(stream, CompressionMode.Decompress, true);
-                try
+                using (GZipStream gzStream = new GZipStream(stream, CompressionMode.Decompress, true))
                 {
-                    File.WriteAllBytes(target, ReadStream(gzStream, 0));
+                    try
+                    {
+                        File.WriteAllBytes(target, ReadStream(gzStream, 0));
+                    }
+                    catch { }
                 }
-                catch { }
             }
         }
 

@@ -381,6 +381,7 @@ namespace DVDProfiler_MediaBrowser_Plugin
               {
                 System.Threading.Thread.Sleep(1000);
               }
+              p.Close();
 
               File.Delete(CmdFileName); // cleanup our self
             }

@@ -11,10 +11,16 @@ namespace DiscId {
 		public ISOFileInfoGetter(string ISOFile) {
 			this.isoStream = new FileInfo(ISOFile).OpenRead();
 			// UDF is tried first; anything else is read as ISO 9660 with Joliet names.
-			if (UdfReader.Detect(this.isoStream)) {
-				this.cd = new DiscUtils.Udf.UdfReader(this.isoStream);
-			} else {
-				this.cd = new CDReader(this.isoStream, true);
+			try {
+				if (UdfReader.Detect(this.isoStream)) {
+					this.cd = new DiscUtils.Udf.UdfReader(this.isoStream);
+				} else {
+					this.cd = new CDReader(this.isoStream, true);
+				}
+			} catch {
+				// A file that no reader takes is closed before the error goes on.
+				this.isoStream.Close();
+				throw;
 			}
 		}
 
