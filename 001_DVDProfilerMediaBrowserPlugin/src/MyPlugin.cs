@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Linq = System.Collections.Generic;
 using System.Xml;
 using System.Linq;
 using System.Threading;

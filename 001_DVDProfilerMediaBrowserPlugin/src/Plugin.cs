@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using Linq = System.Collections.Generic;
 using System.Reflection;
 using MediaBrowser;
 using MediaBrowser.Library;
