@@ -35,7 +35,7 @@ namespace DVDProfiler_MediaBrowser_Plugin
       }
     }
 
-    public override global::MediaBrowser.Library.Plugins.IPluginConfiguration PluginConfiguration
+    public override IPluginConfiguration PluginConfiguration
     {
       get
       {
@@ -62,7 +62,7 @@ namespace DVDProfiler_MediaBrowser_Plugin
 				// Dependencies are installed before the provider is registered, since it calls
 				// into DiscId.
 				InstallRequiredAssembly();
-				kernel.MetadataProviderFactories.Add(MetadataProviderFactory.Get<global::DVDProfiler_MediaBrowser_Plugin.MyPlugin>());
+				kernel.MetadataProviderFactories.Add(MetadataProviderFactory.Get<MyPlugin>());
 				kernel.StringData.AddStringData(MyStrings.FromFile(Path.Combine(MediaBrowser.Library.Configuration.ApplicationPaths.AppPluginPath, "DVDProfilerStrings.xml")));
 
 				Logger.ReportInfo("DVDProfiler MediaBrowser Plugin (version " + Version + ") Plug-in Loaded.");
