@@ -408,7 +408,7 @@ namespace DVDProfiler_MediaBrowser_Plugin
       {
         if (XmlData.SelectSingleNode(Path) != null)
         {
-          return XmlData.SelectSingleNode(Path).InnerText; ;
+          return XmlData.SelectSingleNode(Path).InnerText;
         }
       }
       catch (System.Exception ex)
